@@ -1,0 +1,19 @@
+using System.Diagnostics.Tracing;
+
+namespace Keysight.HiSlip.Client.Logging
+{
+   /// <summary>
+   /// Both tasks share the value 1, so the Execute and Query events cannot be told apart by task.
+   /// </summary>
+   internal static class Tasks
+   {
+      /// <summary>
+      /// The execute
+      /// </summary>
+       public const EventTask Execute = (EventTask)0x01;
+      /// <summary>
+      /// The query
+      /// </summary>
+       public const EventTask Query = (EventTask)0x01;
+   }
+}

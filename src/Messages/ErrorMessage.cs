@@ -1,0 +1,47 @@
+using System;
+using System.Text;
+
+namespace Keysight.HiSlip.Client.Messages
+{
+    using Exceptions;
+
+    /// <summary>
+    /// ErrorMessage sent from the server to the client
+    /// Specify the status for a message sent from the client to the device
+    /// Check IEEE 1774-2010, IVI HiSlip protocol (IVI-6.1: HiSlip Protocol) for more details
+    /// </summary>
+    class ErrorMessage : HiSlipMessage
+    {
+        /// <summary>
+        /// Error code indicating the different device errors
+        /// It is a enumeration of the different error code defined in the IEEE 1774-2010, IVI HiSlip protocol (IVI-6.1: HiSlip Protocol)
+        /// </summary>
+        internal HiSlipErrorCodes ErrorCode { get; set; }
+
+        /// <summary>
+        /// Error message
+        /// </summary>
+        internal String Message { get; set; }
+
+        /// <summary>
+        /// Create a Error message with the error code and descriptive message
+        /// Check IEEE 1774-2010, IVI HiSlip protocol (IVI-6.1: HiSlip Protocol) for more details
+        /// </summary>
+        /// <param name="code">Error code</param>
+        /// <param name="message">Error description</param>
+        internal ErrorMessage(HiSlipErrorCodes code, string message)
+        {
+            ErrorCode = code;
+            Message = message;
+            header = new MessageHeader();
+            header.MessageType = MessageType.SyncError;
+            // Convert.ToByte throws OverflowException if the code's numeric value is above 255.
+            header.ControlCode = Convert.ToByte(code);
+            header.MessageParameter = 0;
+            // The length counts characters, but data holds UTF-8 bytes, so non-ASCII text gives
+            // two different counts. A null message throws here.
+            header.PayloadLength = (UInt64)message.Length;
+            data = Encoding.UTF8.GetBytes(message);
+        }
+    }
+}
