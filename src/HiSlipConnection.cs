@@ -33,6 +33,7 @@ namespace Keysight.HiSlip.Client
         private readonly SyncMessageInfo currentMessageInfo = new SyncMessageInfo();
         private readonly List<byte> partialDataBuffer = new List<byte>();
         private readonly BlockingCollection<AsyncStatusResponse> stbQueue = new BlockingCollection<AsyncStatusResponse>();
+        private readonly BlockingCollection<HiSlipMessage> clearAckQueue = new BlockingCollection<HiSlipMessage>();
         private HiSlipEventDispatcher dispatcher = new HiSlipEventDispatcher();
 
         public HiSlipConnection(string hostName, int port, string device)
@@ -275,6 +276,51 @@ namespace Keysight.HiSlip.Client
         }
 
         /// <summary>
+        /// Clears the device: both channels are cleared and acknowledged, then the message IDs
+        /// restart and any reply not yet read is dropped
+        /// </summary>
+        /// <param name="timeout">timeout to wait for each acknowledge</param>
+        public void DeviceClear(int timeout)
+        {
+            AsyncSendMessage(new AsyncDeviceClear());
+
+            HiSlipMessage asyncAck;
+            if (!clearAckQueue.TryTake(out asyncAck, timeout))
+            {
+                throw new HiSlipException(HiSlipDriverError.ReadTimeout);
+            }
+
+            SyncSendMessage(new SyncDeviceClear(((AsyncDeviceClearAck)asyncAck).FeatureBitmap));
+
+            HiSlipMessage syncAck;
+            if (!clearAckQueue.TryTake(out syncAck, timeout))
+            {
+                throw new HiSlipException(HiSlipDriverError.ReadTimeout);
+            }
+
+            lock (msgInfoLock)
+            {
+                currentMessageInfo.CurrentMessageId = INVALID_MESSAGE_ID;
+                currentMessageInfo.LastMessageId = currentMessageInfo.CurrentMessageId;
+                currentMessageInfo.RmtDelivered = false;
+            }
+
+            lock (readingLock)
+            {
+                partialDataBuffer.Clear();
+                outputData = null;
+            }
+        }
+
+        /// <summary>
+        /// Sends a trigger message to the instrument
+        /// </summary>
+        public void Trigger()
+        {
+            SyncSendMessage(new TriggerMessage(currentMessageInfo.RmtDelivered, currentMessageInfo.CurrentMessageId));
+        }
+
+        /// <summary>
         /// Waits until the event queue gets empty.
         /// Note this sample doesnt test whether all events have been actually dispatched to all observers.
         /// </summary>
@@ -340,6 +386,8 @@ namespace Keysight.HiSlip.Client
                     }
                     catch (ObjectDisposedException)
                     { }
+                    catch (SocketException)
+                    { }
                 }
 
                 peer = asyncPeer;
@@ -351,6 +399,8 @@ namespace Keysight.HiSlip.Client
                         peer.Close();
                     }
                     catch (ObjectDisposedException)
+                    { }
+                    catch (SocketException)
                     { }
                 }
 
@@ -586,7 +636,10 @@ namespace Keysight.HiSlip.Client
                 int received = peer.EndReceive(ar);
                 if (received == 0)
                 {
-                    Disconnect(false);
+                    if (peer == syncPeer || peer == asyncPeer)
+                    {
+                        Disconnect(false);
+                    }
                     return ;
                 }
 
@@ -612,8 +665,8 @@ namespace Keysight.HiSlip.Client
                 switch (header.MessageType)
                 {
                     // for data messages we need to reassemble messages or upon message end dispatch a read task
-                    case MessageType.Data:
-                    case MessageType.DataEnd:
+                    case MessageType.SyncData:
+                    case MessageType.SyncDataEnd:
                         {
                             byte[] payload = ReceiveData(peer, (ulong)header.PayloadLength);
                             message = HiSlipDecoder.Decode(header, payload);
@@ -637,6 +690,14 @@ namespace Keysight.HiSlip.Client
                             stbQueue.Add((AsyncStatusResponse)message);
                             break;
                         }
+                    // device clear acknowledges are handed to DeviceClear
+                    case MessageType.AsyncDeviceClearAck:
+                    case MessageType.SyncDeviceClearAck:
+                        {
+                            byte[] payload = ReceiveData(peer, (ulong)header.PayloadLength);
+                            clearAckQueue.Add(HiSlipDecoder.Decode(header, payload));
+                            break;
+                        }
                     default:
                         Disconnect(false);
                         return;
@@ -646,7 +707,10 @@ namespace Keysight.HiSlip.Client
             catch (SocketException e)
             {
                 HislipEventSource.Log.Dump(Address, Device, string.Format("HiSlipConnection::OnHeaderReceive() SocketException {0} Code {1}", e, e.SocketErrorCode));
-                Disconnect(false);
+                if (peer == syncPeer || peer == asyncPeer)
+                {
+                    Disconnect(false);
+                }
             }
             catch (ObjectDisposedException)
             {

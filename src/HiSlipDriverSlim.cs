@@ -214,6 +214,22 @@ namespace Keysight.HiSlip.Client
 			return Connection.ReadSTB(timeParameters.SocketRxTimeout);
 		}
 
+		/// <summary>
+		/// Clears the device and drops any reply not yet read
+		/// </summary>
+		public void DeviceClear()
+		{
+			Connection.DeviceClear(timeParameters.SocketRxTimeout);
+		}
+
+		/// <summary>
+		/// Sends a trigger message to the instrument
+		/// </summary>
+		public void Trigger()
+		{
+			Connection.Trigger();
+		}
+
 		public bool WaitForAsyncMessageProcessed(int timeout)
 		{
 			return Connection.WaitForEventsQueueEmpty(timeout);

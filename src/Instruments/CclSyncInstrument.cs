@@ -43,6 +43,13 @@ namespace Keysight.HiSlip.Client.Instruments
         public CclSyncInstrument(string hostOrAddress, string deviceName)
         {
             connection = new HiSlipDriverSlim(hostOrAddress, deviceName);
+            connection.AsyncMessageEvent += (eventCode, eventData) =>
+            {
+                if (eventCode == HiSlipEventCode.EventDisconnected)
+                {
+                    Disconnected?.Invoke(this, EventArgs.Empty);
+                }
+            };
         }
 
         /// <summary>

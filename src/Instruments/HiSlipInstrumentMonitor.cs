@@ -105,8 +105,8 @@ namespace Keysight.HiSlip.Client.Instruments
                     NotifyChanges();
                 break;
 
-                case HiSlipEventCode.EventTransportError:
-                case HiSlipEventCode.EventInvalidDevice:
+                case HiSlipEventCode.EventDisconnected:
+                case HiSlipEventCode.EventInterrupted:
                     Trace.TraceError(String.Format("HislipInstrumentMonitor::MonitorAction() {0}:{1} EventCode: {2}",
                                                     monitorConnection.Address,
                                                     monitorConnection.Device,

@@ -75,9 +75,8 @@ namespace Keysight.HiSlip.Client.Scpi
 		{
 			this.Reason = reason;
 			this.InstrumentErrorQueue = msg;
-			// Throws FormatException if the text before the first comma is not an integer,
-			// including an empty message.
-			this.ErrorCode = Int32.Parse(msg.Split(',').First());
+			// A message that does not begin with an error code, including an empty one, gives 0.
+			this.ErrorCode = Int32.TryParse(msg.Split(',').First(), out int code) ? code : 0;
 			this.RegisterName = "";
 			this.RegisterValue = 0;
 		}
@@ -93,7 +92,7 @@ namespace Keysight.HiSlip.Client.Scpi
 		{
 			this.Reason = reason;
 			this.InstrumentErrorQueue = string.Format(msg, args);
-			this.ErrorCode = Int32.Parse(msg.Split(',').First());
+			this.ErrorCode = Int32.TryParse(msg.Split(',').First(), out int code) ? code : 0;
 			this.RegisterValue = 0;
 			this.RegisterName = "";
 		}
@@ -110,7 +109,7 @@ namespace Keysight.HiSlip.Client.Scpi
 		{
 			this.Reason = reason;
 			this.InstrumentErrorQueue = string.Format(msg, args);
-			this.ErrorCode = Int32.Parse(msg.Split(',').First());
+			this.ErrorCode = Int32.TryParse(msg.Split(',').First(), out int code) ? code : 0;
 			this.RegisterName = "";
 			this.RegisterValue = 0;
 		}
@@ -129,7 +128,7 @@ namespace Keysight.HiSlip.Client.Scpi
 		{
 			this.Reason = reason;
 			this.InstrumentErrorQueue = string.Format(msg, args);
-			this.ErrorCode = Int32.Parse(msg.Split(',').First());
+			this.ErrorCode = Int32.TryParse(msg.Split(',').First(), out int code) ? code : 0;
 			this.RegisterValue = regValue;
 			this.RegisterName = regName;
 		}
