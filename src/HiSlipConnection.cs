@@ -133,12 +133,7 @@ namespace Keysight.HiSlip.Client
                 asyncPeer = tmpAsyncPeer;
                 Connected = true;
 
-                lock (msgInfoLock)
-                {
-                    currentMessageInfo.CurrentMessageId = INVALID_MESSAGE_ID;
-                    currentMessageInfo.LastMessageId = currentMessageInfo.CurrentMessageId;
-                    currentMessageInfo.RmtDelivered = false;
-                }
+                RestartMessageIds();
 
                 BeginReceiveMessages(syncPeer);
                 BeginReceiveMessages(asyncPeer);
@@ -298,12 +293,7 @@ namespace Keysight.HiSlip.Client
                 throw new HiSlipException(HiSlipDriverError.ReadTimeout);
             }
 
-            lock (msgInfoLock)
-            {
-                currentMessageInfo.CurrentMessageId = INVALID_MESSAGE_ID;
-                currentMessageInfo.LastMessageId = currentMessageInfo.CurrentMessageId;
-                currentMessageInfo.RmtDelivered = false;
-            }
+            RestartMessageIds();
 
             lock (readingLock)
             {
@@ -490,6 +480,16 @@ namespace Keysight.HiSlip.Client
             }
         }
 
+
+        private void RestartMessageIds()
+        {
+            lock (msgInfoLock)
+            {
+                currentMessageInfo.CurrentMessageId = INVALID_MESSAGE_ID;
+                currentMessageInfo.LastMessageId = currentMessageInfo.CurrentMessageId;
+                currentMessageInfo.RmtDelivered = false;
+            }
+        }
 
         private void SyncSendMessage(HiSlipMessage msg)
         {
