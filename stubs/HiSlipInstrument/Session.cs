@@ -243,9 +243,13 @@ namespace HiSlipInstrument
         /// </summary>
         private static bool Matches(string pattern, string node)
         {
-            string shortForm = new string(pattern.Where(c => !char.IsLower(c)).ToArray());
-            return string.Equals(node, shortForm, StringComparison.OrdinalIgnoreCase)
+            return string.Equals(node, ShortForm(pattern), StringComparison.OrdinalIgnoreCase)
                 || string.Equals(node, pattern, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static string ShortForm(string pattern)
+        {
+            return new string(pattern.Where(c => !char.IsLower(c)).ToArray());
         }
 
         private static double Number(string argument, double minimum, double maximum)
@@ -269,7 +273,7 @@ namespace HiSlipInstrument
 
         private void SetTriggerSource(string source)
         {
-            triggerSource = new string((source ?? throw new ArgumentException("Data out of range")).Where(c => !char.IsLower(c)).ToArray());
+            triggerSource = ShortForm(source ?? throw new ArgumentException("Data out of range"));
             // OPERation bit 5: waiting for a bus trigger
             operation.Condition = triggerSource == "BUS" ? 0x20u : 0;
         }
