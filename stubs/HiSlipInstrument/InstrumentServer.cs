@@ -17,6 +17,10 @@ namespace HiSlipInstrument
         internal readonly object Sync = new object();
         internal readonly ulong MaximumMessageSize;
 
+        // the instrument's settings: one set, whichever session sets or reads them
+        internal double Frequency;
+        internal string TriggerSource, DisplayText;
+
         private readonly TcpListener listener;
         private readonly Dictionary<ushort, Session> sessions = new Dictionary<ushort, Session>();
         private readonly List<Socket> sockets = new List<Socket>();
@@ -25,6 +29,7 @@ namespace HiSlipInstrument
         public InstrumentServer(int port, ulong maximumMessageSize = 1048576)
         {
             MaximumMessageSize = maximumMessageSize;
+            Reset();
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
@@ -40,6 +45,16 @@ namespace HiSlipInstrument
             {
                 session.Triggered();
             }
+        }
+
+        /// <summary>
+        /// The *RST values of the settings.
+        /// </summary>
+        internal void Reset()
+        {
+            Frequency = 1E6;
+            TriggerSource = "IMM";
+            DisplayText = "";
         }
 
         public void Dispose()

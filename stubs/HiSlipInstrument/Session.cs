@@ -10,8 +10,8 @@ using System.Text;
 namespace HiSlipInstrument
 {
     /// <summary>
-    /// One client's session: its two channels, its IEEE 488.2 status and its settings, and the
-    /// SCPI commands that it runs.
+    /// One client's session: its two channels, its IEEE 488.2 status and registers, and the
+    /// SCPI commands that it runs on the instrument's settings.
     /// </summary>
     internal class Session
     {
@@ -25,19 +25,18 @@ namespace HiSlipInstrument
         private readonly Register operation = new Register(), questionable = new Register();
         private ulong clientMaximumMessageSize = ulong.MaxValue;
         private byte esr, ese, sre, lastRequest;
-        private double frequency;
-        private string triggerSource, displayText;
 
         public Session(InstrumentServer server, ushort id, Socket syncChannel)
         {
             this.server = server;
             Id = id;
             SyncChannel = syncChannel;
-            Reset();
+            // OPERation bit 5: waiting for a bus trigger
+            operation.Condition = () => server.TriggerSource == "BUS" ? 0x20u : 0;
             commands = new Dictionary<string, Func<string, string>>
             {
                 ["*IDN?"] = a => "HiSLIP stand-in,HiSlipInstrument,0,1.0",
-                ["*RST"] = a => { Reset(); return null; },
+                ["*RST"] = a => { server.Reset(); return null; },
                 ["*CLS"] = a => { esr = 0; errors.Clear(); operation.Event = questionable.Event = 0; return null; },
                 ["*OPC"] = a => { esr |= OperationComplete; return null; },
                 ["*OPC?"] = a => "1",
@@ -50,18 +49,18 @@ namespace HiSlipInstrument
                 ["*TRG"] = a => { server.Trigger(); return null; },
                 ["SYSTem:ERRor?"] = a => errors.Count > 0 ? errors.Dequeue() : NoError,
                 ["SYSTem:ERRor:ALL?"] = a => { var all = errors.Count > 0 ? string.Join(",", errors) : NoError; errors.Clear(); return all; },
-                ["FREQuency"] = a => { frequency = Number(a, 0, 6E9); return null; },
-                ["FREQuency?"] = a => frequency.ToString(CultureInfo.InvariantCulture),
+                ["FREQuency"] = a => { server.Frequency = Number(a, 0, 6E9); return null; },
+                ["FREQuency?"] = a => server.Frequency.ToString(CultureInfo.InvariantCulture),
                 ["TRIGger:SOURce"] = a => { SetTriggerSource(new[] { "IMMediate", "BUS", "EXTernal" }.FirstOrDefault(s => Matches(s, a ?? ""))); return null; },
-                ["TRIGger:SOURce?"] = a => triggerSource,
-                ["DISPlay:TEXT"] = a => { displayText = Quoted(a); return null; },
-                ["DISPlay:TEXT?"] = a => "\"" + displayText + "\"",
+                ["TRIGger:SOURce?"] = a => server.TriggerSource,
+                ["DISPlay:TEXT"] = a => { server.DisplayText = Quoted(a); return null; },
+                ["DISPlay:TEXT?"] = a => "\"" + server.DisplayText + "\"",
             };
             foreach (var register in new[] { Tuple.Create("STATus:OPERation:", operation), Tuple.Create("STATus:QUEStionable:", questionable) })
             {
                 var r = register.Item2;
                 commands[register.Item1 + "EVENt?"] = a => { var value = r.Event; r.Event = 0; return value.ToString(); };
-                commands[register.Item1 + "CONDition?"] = a => r.Condition.ToString();
+                commands[register.Item1 + "CONDition?"] = a => r.Condition().ToString();
                 commands[register.Item1 + "ENABle"] = a => { r.Enable = (uint)Number(a, 0, 65535); return null; };
             }
         }
@@ -273,21 +272,13 @@ namespace HiSlipInstrument
 
         private void SetTriggerSource(string source)
         {
-            triggerSource = ShortForm(source ?? throw new ArgumentException("Data out of range"));
-            // OPERation bit 5: waiting for a bus trigger
-            operation.Condition = triggerSource == "BUS" ? 0x20u : 0;
-        }
-
-        private void Reset()
-        {
-            frequency = 1E6;
-            SetTriggerSource("IMMediate");
-            displayText = "";
+            server.TriggerSource = ShortForm(source ?? throw new ArgumentException("Data out of range"));
         }
 
         private class Register
         {
-            public uint Event, Condition, Enable;
+            public uint Event, Enable;
+            public Func<uint> Condition = () => 0;
         }
     }
 }
