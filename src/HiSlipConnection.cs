@@ -84,12 +84,13 @@ namespace Keysight.HiSlip.Client
 
         public void Connect(int keepAliveInterval, int keepAliveTimeout, int connectTimeout)
         {
+            Socket tmpSyncPeer = null, tmpAsyncPeer = null;
             try
             {
                 HislipEventSource.Log.Connect(Address, Device);
 
                 connectingToken = new CancellationTokenSource(connectTimeout);
-                Socket tmpSyncPeer = ConnectSocket(keepAliveInterval, keepAliveTimeout, connectTimeout, connectingToken.Token);
+                tmpSyncPeer = ConnectSocket(keepAliveInterval, keepAliveTimeout, connectTimeout, connectingToken.Token);
 
                 // Sync channel
                 tmpSyncPeer.Send(new SyncInitializeMessage(Device).Serialize());
@@ -109,7 +110,7 @@ namespace Keysight.HiSlip.Client
 
                 // Async channel - msg size request
                 connectingToken = new CancellationTokenSource(connectTimeout);
-                Socket tmpAsyncPeer = ConnectSocket(0, 0, connectTimeout, connectingToken.Token);
+                tmpAsyncPeer = ConnectSocket(0, 0, connectTimeout, connectingToken.Token);
                 tmpAsyncPeer.Send(new AsyncInitializeMessage(syncResponse.SessionID).Serialize());
                 var asyncResponse = ReceiveMessage(tmpAsyncPeer);
                 if (asyncResponse.GetType() != typeof(AsyncInitializeResponseMessage))
@@ -141,6 +142,8 @@ namespace Keysight.HiSlip.Client
             catch (OperationCanceledException)
             {
                 HislipEventSource.Log.ProtocolError(Address, Device, "Connection operation cancelled");
+                tmpSyncPeer?.Close();
+                tmpAsyncPeer?.Close();
                 Disconnect(true);
                 throw new HiSlipException(HiSlipDriverError.OperationAborted);
             }
@@ -148,6 +151,8 @@ namespace Keysight.HiSlip.Client
             {
                 HislipEventSource.Log.ProtocolError(Address, Device, 
                     string.Format("Unhanded exception during connect : {0}", e));
+                tmpSyncPeer?.Close();
+                tmpAsyncPeer?.Close();
                 Disconnect(true);
                 throw;
             }
@@ -724,8 +729,12 @@ namespace Keysight.HiSlip.Client
             }
             catch (Exception e)
             {
+                // Rethrowing here would end the process, as this runs on the socket's callback.
                 HislipEventSource.Log.UnhandedException(Address, Device, e.ToString());
-                throw;
+                if (peer == syncPeer || peer == asyncPeer)
+                {
+                    Disconnect(false);
+                }
             }
         }
 

@@ -66,11 +66,21 @@ namespace Keysight.HiSlip.Client.Instruments
             if (!monitorConnection.Connected)
             {
                 monitorConnection.Connect();
-                InitializeRegisterModel();
+                try
+                {
+                    InitializeRegisterModel();
 
-                // The enable masks are written after the first full register read, so the starting
-                // values are taken before any service requests are enabled.
-                monitorConnection.Write(clientRegisterModel.CreateStatusEventConfigurationCommand(), 500);
+                    // The enable masks are written after the first full register read, so the
+                    // starting values are taken before any service requests are enabled.
+                    monitorConnection.Write(clientRegisterModel.CreateStatusEventConfigurationCommand(), 500);
+                }
+                catch
+                {
+                    // Disconnected again, so that the next call repeats the whole setup.
+                    monitorConnection.Disconnect();
+                    throw;
+                }
+
                 // Removing the handler before adding it keeps one subscription when monitoring is
                 // restarted.
                 monitorConnection.AsyncMessageEvent -= MonitorAction;

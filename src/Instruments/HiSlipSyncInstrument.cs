@@ -466,8 +466,8 @@ namespace Keysight.HiSlip.Client.Instruments
 
                     this.clientOperation = operation;
                     InstrumentEventSource.Log.QueryStart(this.Address, this.Device, command);
-                    // Queries are sent without *OPC; completion comes from the message-available
-                    // path of the status byte that *SRE enables.
+                    // Queries are sent without *OPC; completion comes from the service request with
+                    // the message-available bit that the connection raises when the reply arrives.
                     this.Connection.Write(command, timeout);
                     result = operation.WaitOperationComplete();
                     return result;

@@ -1,6 +1,7 @@
 namespace Keysight.HiSlip.Client.Instruments
 {
     using System;
+    using System.Globalization;
     using System.Linq;
     using System.Reflection;
 
@@ -14,9 +15,9 @@ namespace Keysight.HiSlip.Client.Instruments
         {
             if (!(value is Enum))
             {
-                // Non-enum values use ToString with the current culture, so decimal separators
-                // follow the thread culture.
-                return value.ToString();
+                // Non-enum values use the invariant culture, so decimals always reach the
+                // instrument with a point.
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
 
             return GetValue((Enum)value);
@@ -48,9 +49,9 @@ namespace Keysight.HiSlip.Client.Instruments
                 return ParseEnum(value, type);
             }
 
-            // Convert.ChangeType uses the current culture and throws FormatException on text it
-            // cannot parse.
-            return Convert.ChangeType(value, type);
+            // Convert.ChangeType uses the invariant culture, as the instrument's replies do, and
+            // throws FormatException on text it cannot parse.
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
         private static object ParseEnum(string value, Type enumType)

@@ -70,7 +70,7 @@ namespace Keysight.HiSlip.Client.Logging
         /// <param name="address">The instrument address</param>
         /// <param name="device">One device in the instrument. Devices are managed by HislipDevice</param>
         /// <param name="query">String with the command send to instrument</param>
-        [Event(6, Message = "[{0}:{1}] Query Start: {2}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Execute)]
+        [Event(6, Message = "[{0}:{1}] Query Start: {2}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Query)]
         public void QueryStart(string address, string device, string query)
         { WriteEvent(6, address, device, query); }
 
@@ -81,7 +81,7 @@ namespace Keysight.HiSlip.Client.Logging
         /// <param name="device">One device in the instrument. Devices are managed by HislipDevice</param>
         /// <param name="query">String with the command send to instrument</param>
         /// <param name="rsp">The data read from the instrument</param>
-        [Event(7, Message = "[{0}:{1}] Query:{2} Response: {3}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Execute)]
+        [Event(7, Message = "[{0}:{1}] Query:{2} Response: {3}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Query)]
         public void QueryEnd(string address, string device, string query, string rsp)
         { WriteEvent(7, address, device, query, rsp); }
 

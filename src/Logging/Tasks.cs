@@ -3,7 +3,7 @@ using System.Diagnostics.Tracing;
 namespace Keysight.HiSlip.Client.Logging
 {
    /// <summary>
-   /// Both tasks share the value 1, so the Execute and Query events cannot be told apart by task.
+   /// Each task has its own value, so the Execute and Query events can be told apart by task.
    /// </summary>
    internal static class Tasks
    {
@@ -14,6 +14,6 @@ namespace Keysight.HiSlip.Client.Logging
       /// <summary>
       /// The query
       /// </summary>
-       public const EventTask Query = (EventTask)0x01;
+       public const EventTask Query = (EventTask)0x02;
    }
 }

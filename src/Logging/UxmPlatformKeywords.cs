@@ -3,8 +3,7 @@ using System.Diagnostics.Tracing;
 namespace Keysight.HiSlip.Client.Logging
 {
     /// <summary>
-    /// Keywords are bit flags: 10 is 8 | 2, so TestService also matches the HislipDriver and
-    /// ServiceHost filters.
+    /// Keywords are bit flags, one distinct bit each.
     /// </summary>
     internal static class UxmPlatformKeywords
     {
@@ -12,6 +11,6 @@ namespace Keysight.HiSlip.Client.Logging
         public const EventKeywords HislipDriver = (EventKeywords)2;
         public const EventKeywords Instrument = (EventKeywords)4;
         public const EventKeywords ServiceHost = (EventKeywords)8;
-        public const EventKeywords TestService = (EventKeywords)10;
+        public const EventKeywords TestService = (EventKeywords)16;
     }
 }

@@ -22,9 +22,7 @@ namespace Keysight.HiSlip.Client.Messages
 
             data = null;
             header = new MessageHeader();
-            // The header type is SyncInterrupted, not AsyncInitializeResponse, so serializing this
-            // object does not reproduce the type it was decoded from.
-            header.MessageType = MessageType.SyncInterrupted;
+            header.MessageType = MessageType.AsyncInitializeResponse;
             header.ControlCode = 0x0;
             header.MessageParameter = vendorID;
             header.PayloadLength = 0x0;

@@ -14,11 +14,13 @@ namespace Keysight.HiSlip.Client.Messages
             MaximumMessageSize = msgSize;
 
             this.header = new MessageHeader();
-            this.header.MessageType = MessageType.AsyncMaximumMessageSize;
+            this.header.MessageType = MessageType.AsyncMaximumMessageSizeResponse;
             this.header.ControlCode = 0;
             this.header.MessageParameter = 0;
             this.header.PayloadLength = 8; // sizeof(uint64_t)
             this.data = BitConverter.GetBytes(msgSize);
+            // big-endian on the wire, as in AsyncMaximumSizeMessage
+            Array.Reverse(this.data);
         }
     }
 }

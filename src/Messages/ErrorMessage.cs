@@ -38,9 +38,8 @@ namespace Keysight.HiSlip.Client.Messages
             // Convert.ToByte throws OverflowException if the code's numeric value is above 255.
             header.ControlCode = Convert.ToByte(code);
             header.MessageParameter = 0;
-            // The length counts characters, but data holds UTF-8 bytes, so non-ASCII text gives
-            // two different counts. A null message throws here.
-            header.PayloadLength = (UInt64)message.Length;
+            // The length counts the UTF-8 bytes that data holds. A null message throws here.
+            header.PayloadLength = (UInt64)Encoding.UTF8.GetByteCount(message);
             data = Encoding.UTF8.GetBytes(message);
         }
     }

@@ -46,15 +46,14 @@ namespace Keysight.HiSlip.Client.Messages
 			{
 				case MessageType.SyncInitializeResponse:
 					var status = Convert.ToBoolean(header.ControlCode);
-					// The same low 16 bits are used for both the overlapped value and the session
-					// ID.
-					var overlapped = Convert.ToUInt16(header.MessageParameter & 0x0000FFFF);
+					// The upper 16 bits carry the server's protocol version, the lower 16 bits the
+					// session ID.
+					var overlapped = Convert.ToUInt16(header.MessageParameter >> 16);
 					var sessionID = Convert.ToUInt16(header.MessageParameter & 0x0000FFFF);
 					return new SyncInitializeResponseMessage(status, overlapped, sessionID, data);
 
 				case MessageType.AsyncInitializeResponse:
-					// Only the low 8 bits reach the vendor ID.
-					return new AsyncInitializeResponseMessage((UInt16)(0x00FF & header.MessageParameter));
+					return new AsyncInitializeResponseMessage((UInt16)(0xFFFF & header.MessageParameter));
 
 				case MessageType.AsyncInterrupted:
 					return new AsyncInterrupted(header.MessageParameter);

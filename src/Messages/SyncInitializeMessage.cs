@@ -12,9 +12,8 @@ namespace Keysight.HiSlip.Client.Messages
 			header.MessageType = MessageType.SyncInitialize;
 			header.ControlCode = 0;
 			header.MessageParameter = 0x001100A4;
-			// The length counts characters, which matches the UTF-8 byte count only for ASCII
-			// device names.
-			header.PayloadLength = (UInt64)device.Length;
+			// The length counts the UTF-8 bytes of the device name.
+			header.PayloadLength = (UInt64)Encoding.UTF8.GetByteCount(device);
 			data = Encoding.UTF8.GetBytes(device);
 		}
 	}

@@ -27,6 +27,8 @@ namespace Keysight.HiSlip.Client.Messages
 		/// <param name="msgID">Message identifier.</param>
 		internal TriggerMessage(Boolean RMT, UInt32 msgID)
 		{
+			RMTdelivered = RMT;
+			MessageID = msgID;
 			header = new MessageHeader();
 			header.MessageType = MessageType.SyncTrigger;
 			header.ControlCode = Convert.ToByte(RMT);

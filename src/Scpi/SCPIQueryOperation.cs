@@ -61,11 +61,14 @@ namespace Keysight.HiSlip.Client.Scpi
 						OperationError = new SCPIException(SCPIDriverError.CommandError, messageErrors);
 					}
 					
-					// An error-summary STB always finishes the operation, even if no ESR error bit
-					// matched.
-					this.OperationFinished.Set();
+					// An error-summary STB finishes the operation only when an ESR error bit
+					// matched; otherwise the reply is still awaited.
+					if (OperationError != null)
+					{
+						this.OperationFinished.Set();
 
-					return true;
+						return true;
+					}
 				}
 			
 				return false;

@@ -33,13 +33,13 @@ namespace Keysight.HiSlip.Client.Utils
 			{
 				while (this.privateQueue.Count == 0)
 				{
-					// Woken by Enqueue or by Dispose; a null lock after waking means it was
-					// disposed.
-					Monitor.Wait(obj);
+					// Checked before each wait: a Dispose that pulsed before this lock was taken,
+					// or that woke this wait, has left a null lock.
 					if (this.locker == null)
 					{
 						throw new ObjectDisposedException("SynchronizedQueue Dequeue");
 					}
+					Monitor.Wait(obj);
 				}
 				result = this.privateQueue.Dequeue();
 			}

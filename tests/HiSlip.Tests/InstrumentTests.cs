@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using HiSlipInstrument;
 using Keysight.HiSlip.Client.Instruments;
@@ -52,6 +53,8 @@ namespace HiSlip.Tests
                 Assert.Equal(SCPIDriverError.CommandError, Assert.Throws<SCPIException>(() => instrument.Query(":BAD?")).Reason);
                 Assert.Equal(SCPIDriverError.ExecutionError, Assert.Throws<SCPIException>(() => instrument.Query(":FREQ 7E9")).Reason);
                 Assert.Equal(SCPIDriverError.CommandError, Assert.Throws<SCPIException>(() => instrument.Command("*IDN?")).Reason);
+                // an event summary from *OPC alone is no reply
+                Assert.Throws<TimeoutException>(() => instrument.Query("*OPC", 300));
             }
         }
 
@@ -107,6 +110,19 @@ namespace HiSlip.Tests
                 instrument.Command(":TRIG:SOUR {0}", TriggerSource.Bus);
                 Assert.Equal(TriggerSource.Bus, instrument.Query<TriggerSource>(":TRIG:SOUR?"));
                 Assert.Equal(1E6, instrument.Query<double>(":FREQ?"));
+
+                // a culture with a decimal comma changes neither the command nor the reply
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    instrument.Command(":FREQ {0}", 1234567.5);
+                    Assert.Equal(1234567.5, instrument.Query<double>(":FREQ?"));
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
             }
         }
     }
