@@ -641,10 +641,7 @@ namespace Keysight.HiSlip.Client
                 int received = peer.EndReceive(ar);
                 if (received == 0)
                 {
-                    if (peer == syncPeer || peer == asyncPeer)
-                    {
-                        Disconnect(false);
-                    }
+                    DisconnectIfCurrent(peer);
                     return ;
                 }
 
@@ -712,10 +709,7 @@ namespace Keysight.HiSlip.Client
             catch (SocketException e)
             {
                 HislipEventSource.Log.Dump(Address, Device, string.Format("HiSlipConnection::OnHeaderReceive() SocketException {0} Code {1}", e, e.SocketErrorCode));
-                if (peer == syncPeer || peer == asyncPeer)
-                {
-                    Disconnect(false);
-                }
+                DisconnectIfCurrent(peer);
             }
             catch (ObjectDisposedException)
             {
@@ -731,10 +725,19 @@ namespace Keysight.HiSlip.Client
             {
                 // Rethrowing here would end the process, as this runs on the socket's callback.
                 HislipEventSource.Log.UnhandedException(Address, Device, e.ToString());
-                if (peer == syncPeer || peer == asyncPeer)
-                {
-                    Disconnect(false);
-                }
+                DisconnectIfCurrent(peer);
+            }
+        }
+
+        /// <summary>
+        /// Disconnects only while the socket is still one of this connection's channels, so a
+        /// late callback from a socket of an earlier connection changes nothing
+        /// </summary>
+        private void DisconnectIfCurrent(Socket peer)
+        {
+            if (peer == syncPeer || peer == asyncPeer)
+            {
+                Disconnect(false);
             }
         }
 
