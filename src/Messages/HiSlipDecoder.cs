@@ -53,6 +53,7 @@ namespace Keysight.HiSlip.Client.Messages
 					return new SyncInitializeResponseMessage(status, overlapped, sessionID, data);
 
 				case MessageType.AsyncInitializeResponse:
+					// The lower 16 bits carry the server's vendor ID.
 					return new AsyncInitializeResponseMessage((UInt16)(0xFFFF & header.MessageParameter));
 
 				case MessageType.AsyncInterrupted:
