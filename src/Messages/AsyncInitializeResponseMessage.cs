@@ -20,7 +20,6 @@ namespace Keysight.HiSlip.Client.Messages
         {
             VendorID = vendorID;
 
-            data = null;
             header = new MessageHeader();
             header.MessageType = MessageType.AsyncInitializeResponse;
             header.ControlCode = 0x0;

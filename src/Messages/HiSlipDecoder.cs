@@ -45,12 +45,12 @@ namespace Keysight.HiSlip.Client.Messages
 			switch (header.MessageType)
 			{
 				case MessageType.SyncInitializeResponse:
-					var status = Convert.ToBoolean(header.ControlCode);
+					var overlapMode = Convert.ToBoolean(header.ControlCode);
 					// The upper 16 bits carry the server's protocol version, the lower 16 bits the
 					// session ID.
-					var overlapped = Convert.ToUInt16(header.MessageParameter >> 16);
+					var protocolVersion = Convert.ToUInt16(header.MessageParameter >> 16);
 					var sessionID = Convert.ToUInt16(header.MessageParameter & 0x0000FFFF);
-					return new SyncInitializeResponseMessage(status, overlapped, sessionID, data);
+					return new SyncInitializeResponseMessage(overlapMode, protocolVersion, sessionID, data);
 
 				case MessageType.AsyncInitializeResponse:
 					// The lower 16 bits carry the server's vendor ID.
@@ -71,10 +71,10 @@ namespace Keysight.HiSlip.Client.Messages
 					return new AsyncMaximumSizeResponseMessage(BitConverter.ToUInt64(data, 0));
 
 				case MessageType.SyncError:
-					return new ErrorMessage((HiSlipErrorCodes)Convert.ToInt32(header.ControlCode), System.Text.Encoding.UTF8.GetString(data));
+					return new ErrorMessage((HiSlipErrorCodes)header.ControlCode, System.Text.Encoding.UTF8.GetString(data));
 
 				case MessageType.SyncFatalError:
-					return new FatalErrorMessage((HiSlipFatalErrorCodes)Convert.ToInt32(header.ControlCode), System.Text.Encoding.UTF8.GetString(data));
+					return new FatalErrorMessage((HiSlipFatalErrorCodes)header.ControlCode, System.Text.Encoding.UTF8.GetString(data));
 
 				case MessageType.AsyncServiceRequest:
 					return new AsyncServiceRequestMessage(header.ControlCode);

@@ -9,7 +9,7 @@ namespace Keysight.HiSlip.Client.Messages
         /// <summary>
         /// Features installed
         /// </summary>
-        internal byte FreatureBitmatp { get; private set; }
+        internal byte FeatureBitmap { get; private set; }
 
         /// <summary>
         /// Initializes the SyncDeviceClear message with features installed in the client
@@ -21,7 +21,7 @@ namespace Keysight.HiSlip.Client.Messages
         {
             // The feature bitmap travels in the header control code; the message carries no
             // payload.
-            FreatureBitmatp = features;
+            FeatureBitmap = features;
             header = new MessageHeader();
             header.MessageType = MessageType.SyncDeviceClearComplete;
             header.ControlCode = features;
