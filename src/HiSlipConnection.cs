@@ -18,6 +18,7 @@ namespace Keysight.HiSlip.Client
         private const int HISLIP_HEADER_SIZE = 16;
         private const ulong DEFAULT_CLIENT_MAX_MESSAGE_SIZE = 2048;
         private const uint INVALID_MESSAGE_ID = 0xFFFFFF00;
+        private const int STB_MESSAGE_AVAILABLE = 0x10;
         private ulong ServerMaxMessageSize;
         private bool disposed = false;
 
@@ -323,7 +324,7 @@ namespace Keysight.HiSlip.Client
         /// <returns></returns>
         public bool WaitForEventsQueueEmpty(int timeout)
         {
-            var sw = new System.Diagnostics.Stopwatch();
+            var sw = new Stopwatch();
             sw.Start();
             while (sw.ElapsedMilliseconds < timeout)
             {
@@ -343,11 +344,11 @@ namespace Keysight.HiSlip.Client
             GC.SuppressFinalize(this);
         }
 
-        protected virtual void Dispose(bool diposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (!disposed)
             {
-                if (diposing)
+                if (disposing)
                 {
                     HislipEventSource.Log.Dump(Address, Device, "Dispose()");
 
@@ -418,7 +419,7 @@ namespace Keysight.HiSlip.Client
         /// <returns></returns>
         private Socket ConnectSocket(int keepAliveInterval, int keepAliveTimeout, int timeout, CancellationToken cancellationToken)
         {
-            Stopwatch swatch = new System.Diagnostics.Stopwatch();
+            Stopwatch swatch = new Stopwatch();
             swatch.Start();
 
             IPAddress[] addrArray;
@@ -619,7 +620,7 @@ namespace Keysight.HiSlip.Client
                     // We can use HiSlipEventCode.EventServiceRequest to notify the client about the response message.
                     if (clientReading == false)
                     {
-                        Dispatcher.Dispatch(HiSlipEventCode.EventServiceRequest, HISLIP_HEADER_SIZE);
+                        Dispatcher.Dispatch(HiSlipEventCode.EventServiceRequest, STB_MESSAGE_AVAILABLE);
                     }
                     Monitor.PulseAll(readingLock);
                 }
@@ -670,7 +671,7 @@ namespace Keysight.HiSlip.Client
                     case MessageType.SyncData:
                     case MessageType.SyncDataEnd:
                         {
-                            byte[] payload = ReceiveData(peer, (ulong)header.PayloadLength);
+                            byte[] payload = ReceiveData(peer, header.PayloadLength);
                             message = HiSlipDecoder.Decode(header, payload);
                             ProcessDataMsg(message);
                             break;
@@ -679,7 +680,7 @@ namespace Keysight.HiSlip.Client
                     // for AsyncServiceRequest and AsyncStbResponse messages we dispatch the event directly
                     case MessageType.AsyncServiceRequest:
                         {
-                            byte[] payload = ReceiveData(peer, (ulong)header.PayloadLength);
+                            byte[] payload = ReceiveData(peer, header.PayloadLength);
                             message = HiSlipDecoder.Decode(header, payload);
                             var serviceMsg = (AsyncServiceRequestMessage)message;
                             Dispatcher.Dispatch(HiSlipEventCode.EventServiceRequest, serviceMsg.StatusByte);
@@ -687,7 +688,7 @@ namespace Keysight.HiSlip.Client
                         }
                     case MessageType.AsyncStatusResponse:
                         {
-                            byte[] payload = ReceiveData(peer, (ulong)header.PayloadLength);
+                            byte[] payload = ReceiveData(peer, header.PayloadLength);
                             message = HiSlipDecoder.Decode(header, payload);
                             stbQueue.Add((AsyncStatusResponse)message);
                             break;
@@ -696,7 +697,7 @@ namespace Keysight.HiSlip.Client
                     case MessageType.AsyncDeviceClearAck:
                     case MessageType.SyncDeviceClearAck:
                         {
-                            byte[] payload = ReceiveData(peer, (ulong)header.PayloadLength);
+                            byte[] payload = ReceiveData(peer, header.PayloadLength);
                             clearAckQueue.Add(HiSlipDecoder.Decode(header, payload));
                             break;
                         }
