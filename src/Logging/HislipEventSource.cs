@@ -3,13 +3,13 @@ namespace Keysight.HiSlip.Client.Logging
     using System.Diagnostics.Tracing;
     using System;
 
-    [EventSource(Name = "Keysight-Uxm-Platform-Hislip")]
+    [EventSource(Name = UxmEventSources.HislipEventSource)]
     internal class HislipEventSource : EventSource
     {   
         public static class Keywords
         {
-            public const EventKeywords Platform = (EventKeywords)(1 << 0);
-            public const EventKeywords Module = (EventKeywords)(1 << 1);
+            public const EventKeywords Platform = UxmPlatformKeywords.UxmPlatform;
+            public const EventKeywords Module = UxmPlatformKeywords.HislipDriver;
         }
 
         static readonly Lazy<HislipEventSource> Instance = new Lazy<HislipEventSource>(() => 
@@ -25,46 +25,46 @@ namespace Keysight.HiSlip.Client.Logging
             }
         }
 
-        [Event(1, Message = "[{0}:{1}] {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Verbose)]
+        [Event(EtwHislipEvents.Dump, Message = "[{0}:{1}] {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Verbose)]
         public void Dump(string address, string device, string log)
         {
-            WriteEvent(1, address, device, log);
+            WriteEvent(EtwHislipEvents.Dump, address, device, log);
         }
 
-        [Event(2, Message = "[{0}:{1}] {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Error)]
+        [Event(EtwHislipEvents.ProtocolError, Message = "[{0}:{1}] {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Error)]
         public void ProtocolError(string address, string device, string log)
         {
-            WriteEvent(2, address, device, log);
+            WriteEvent(EtwHislipEvents.ProtocolError, address, device, log);
         }
 
-        [Event(3, Message = "[{0}:{1}] Write : {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
+        [Event(EtwHislipEvents.WriteData, Message = "[{0}:{1}] Write : {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
         public void WriteData(string address, string device, string buffer)
         {
-            WriteEvent(3, address, device, buffer);
+            WriteEvent(EtwHislipEvents.WriteData, address, device, buffer);
         }
 
-        [Event(4, Message = "[{0}:{1}] Read : {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
+        [Event(EtwHislipEvents.ReadData, Message = "[{0}:{1}] Read : {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
         public void ReadData(string address, string device, string buffer)
         {
-            WriteEvent(4, address, device, buffer);
+            WriteEvent(EtwHislipEvents.ReadData, address, device, buffer);
         }
 
-        [Event(5, Message = "[{0}:{1}] Read STB : {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
+        [Event(EtwHislipEvents.ReadStb, Message = "[{0}:{1}] Read STB : {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
         public void ReadStb(string address, string device, uint stb)
         {
-            WriteEvent(5, address, device, stb);
+            WriteEvent(EtwHislipEvents.ReadStb, address, device, stb);
         }
 
-        [Event(6, Message = "[{0}:{1}] Unhanded Exception : {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
+        [Event(EtwHislipEvents.UnhandedException, Message = "[{0}:{1}] Unhanded Exception : {2}", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
         public void UnhandedException(string address, string device, string exLog)
         {
-            WriteEvent(6, address, device, exLog);
+            WriteEvent(EtwHislipEvents.UnhandedException, address, device, exLog);
         }
 
-        [Event(7, Message = "[{0}:{1}] Start connection", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
+        [Event(EtwHislipEvents.Connect, Message = "[{0}:{1}] Start connection", Keywords = Keywords.Platform | Keywords.Module, Level = EventLevel.Informational)]
         public void Connect(string address, string device)
         {
-            WriteEvent(7, address, device);
+            WriteEvent(EtwHislipEvents.Connect, address, device);
         }
     }
 }

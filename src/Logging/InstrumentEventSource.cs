@@ -6,7 +6,7 @@ namespace Keysight.HiSlip.Client.Logging
     /// <summary>
     /// Instrument EtwEvents Event Source
     /// </summary>
-    [EventSource(Name = "Keysight-Uxm-Platform-Instrument")]
+    [EventSource(Name = UxmEventSources.InstrumentEventSource)]
     class InstrumentEventSource : EventSource
     {
         /// <summary> Keywords used by the events </summary>
@@ -15,11 +15,11 @@ namespace Keysight.HiSlip.Client.Logging
             /// <summary>
             /// EtwEvents keyword
             /// </summary>
-            public const EventKeywords Platform = (EventKeywords)1;
+            public const EventKeywords Platform = UxmPlatformKeywords.UxmPlatform;
             /// <summary>
             /// HSL IO keyword
             /// </summary>
-            public const EventKeywords Module = (EventKeywords)(1 << 2);
+            public const EventKeywords Module = UxmPlatformKeywords.Instrument;
         }
 
         /// <summary> Sample source instance </summary>
@@ -31,18 +31,18 @@ namespace Keysight.HiSlip.Client.Logging
         /// <param name="address">The instrument address</param>
         /// <param name="device">The device in the instrument</param>
         /// <param name="log">The log with the tcpip request and answer</param>
-        [Event(1, Message = "[{0}:{1}] {2}", Level = EventLevel.Verbose, Keywords = Keywords.Platform | Keywords.Module)]
+        [Event(EtwInstrumentEvents.Dump, Message = "[{0}:{1}] {2}", Level = EventLevel.Verbose, Keywords = Keywords.Platform | Keywords.Module)]
         public void Dump(string address, string device, string log)
-        { WriteEvent(1, address, device, log); }
+        { WriteEvent(EtwInstrumentEvents.Dump, address, device, log); }
 
         /// <summary>
         /// The instrument is shutdown abruptly
         /// </summary>
         /// <param name="address">The instrument address</param>
         /// <param name="device">One device in the instrument. Devices are managed by HislipDevice</param>
-        [Event(3, Message = "[{0}:{1}] Instrument disconnected", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module)]
+        [Event(EtwInstrumentEvents.Disconnected, Message = "[{0}:{1}] Instrument disconnected", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module)]
         public void Disconnected(string address, string device)
-        { WriteEvent(3, address, device); }
+        { WriteEvent(EtwInstrumentEvents.Disconnected, address, device); }
 
         /// <summary>
         /// Executing an the instrument firmware
@@ -50,9 +50,9 @@ namespace Keysight.HiSlip.Client.Logging
         /// <param name="address">The instrument address</param>
         /// <param name="device">One device in the instrument. Devices are managed by HislipDevice</param>
         /// <param name="command">String with the command send to instrument</param>
-        [Event(4, Message = "[{0}:{1}] Execute command {2}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Execute)]
+        [Event(EtwInstrumentEvents.ExecuteStart, Message = "[{0}:{1}] Execute command {2}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Execute)]
         public void ExecuteOperationStart(string address, string device, string command)
-        { WriteEvent(4, address, device, command); }
+        { WriteEvent(EtwInstrumentEvents.ExecuteStart, address, device, command); }
 
         /// <summary>
         /// Complete of execute an the instrument firmware
@@ -60,9 +60,9 @@ namespace Keysight.HiSlip.Client.Logging
         /// <param name="address">The instrument address</param>
         /// <param name="device">One device in the instrument. Devices are managed by HislipDevice</param>
         /// <param name="command">String with the command send to instrument</param>
-        [Event(5, Message = "[{0}:{1}] Executed command {2} END", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Execute)]
+        [Event(EtwInstrumentEvents.ExecuteEnd, Message = "[{0}:{1}] Executed command {2} END", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Execute)]
         public void ExecuteOperationEnd(string address, string device, string command)
-        { WriteEvent(5, address, device, command); }
+        { WriteEvent(EtwInstrumentEvents.ExecuteEnd, address, device, command); }
 
         /// <summary>
         /// Query start the instrumento to read data
@@ -70,9 +70,9 @@ namespace Keysight.HiSlip.Client.Logging
         /// <param name="address">The instrument address</param>
         /// <param name="device">One device in the instrument. Devices are managed by HislipDevice</param>
         /// <param name="query">String with the command send to instrument</param>
-        [Event(6, Message = "[{0}:{1}] Query Start: {2}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Query)]
+        [Event(EtwInstrumentEvents.QueryStart, Message = "[{0}:{1}] Query Start: {2}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Query)]
         public void QueryStart(string address, string device, string query)
-        { WriteEvent(6, address, device, query); }
+        { WriteEvent(EtwInstrumentEvents.QueryStart, address, device, query); }
 
         /// <summary>
         /// Query end the instrumento to read data
@@ -81,9 +81,9 @@ namespace Keysight.HiSlip.Client.Logging
         /// <param name="device">One device in the instrument. Devices are managed by HislipDevice</param>
         /// <param name="query">String with the command send to instrument</param>
         /// <param name="rsp">The data read from the instrument</param>
-        [Event(7, Message = "[{0}:{1}] Query:{2} Response: {3}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Query)]
+        [Event(EtwInstrumentEvents.QueryEnd, Message = "[{0}:{1}] Query:{2} Response: {3}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module, Task = Tasks.Query)]
         public void QueryEnd(string address, string device, string query, string rsp)
-        { WriteEvent(7, address, device, query, rsp); }
+        { WriteEvent(EtwInstrumentEvents.QueryEnd, address, device, query, rsp); }
 
         /// <summary>
         /// Exception received
@@ -91,9 +91,9 @@ namespace Keysight.HiSlip.Client.Logging
         /// <param name="address">The instrument address</param>
         /// <param name="device">One device in the instrument. Devices are managed by HislipDevice</param>
         /// <param name="exMsg">The error message of the exception</param>
-        [Event(8, Message = "[{0}:{1}] Exception : {2}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module)]
+        [Event(EtwInstrumentEvents.Exception, Message = "[{0}:{1}] Exception : {2}", Level = EventLevel.Informational, Keywords = Keywords.Platform | Keywords.Module)]
         public void Exception(string address, string device, string exMsg)
-        { WriteEvent(8, address, device, exMsg); }
+        { WriteEvent(EtwInstrumentEvents.Exception, address, device, exMsg); }
 
         #region Privates
         /// <summary>
