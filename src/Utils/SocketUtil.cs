@@ -8,19 +8,19 @@ namespace Keysight.HiSlip.Client.Utils
 		/// <summary>
 		/// Sets keep-alive values 
 		/// </summary>
-		/// <param name="Socket">Socket</param>
-		/// <param name="On_Off">On/off</param>
-		/// <param name="KeepaLiveTime">Time</param>
-		/// <param name="KeepaLiveInterval">Interval</param>
+		/// <param name="socket">Socket</param>
+		/// <param name="on">On/off</param>
+		/// <param name="keepAliveTime">Time</param>
+		/// <param name="keepAliveInterval">Interval</param>
 		/// <returns>Number of bytes written in the output variable</returns>
-		public static int SetKeepAliveValues(this Socket Socket, bool On_Off, int KeepaLiveTime, int KeepaLiveInterval)
+		public static int SetKeepAliveValues(this Socket socket, bool on, int keepAliveTime, int keepAliveInterval)
 		{
 			//Set up struct
-			byte[] InValue = new byte[12];
-			Array.Copy(BitConverter.GetBytes(On_Off ? 1 : 0), 0, InValue, 0, 4);
-			Array.Copy(BitConverter.GetBytes(KeepaLiveTime), 0, InValue, 4, 4); //KeepaLiveTime
-			Array.Copy(BitConverter.GetBytes(KeepaLiveInterval), 0, InValue, 8, 4); //KeepaLiveInterval
-			return Socket.IOControl(IOControlCode.KeepAliveValues, InValue, null);
+			byte[] inValue = new byte[12];
+			Array.Copy(BitConverter.GetBytes(on ? 1 : 0), 0, inValue, 0, 4);
+			Array.Copy(BitConverter.GetBytes(keepAliveTime), 0, inValue, 4, 4);
+			Array.Copy(BitConverter.GetBytes(keepAliveInterval), 0, inValue, 8, 4);
+			return socket.IOControl(IOControlCode.KeepAliveValues, inValue, null);
 		}
 	}
 }
