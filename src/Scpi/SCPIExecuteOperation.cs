@@ -31,11 +31,11 @@ namespace Keysight.HiSlip.Client.Scpi
 				var stb = currentRegState.GetRegister(SCPIRegisterId.STB);
 				
 				// STB bit 5 (0x20) is the event summary, so ESR is only read when it is set.
-				if ((stb & (uint)0x20) > 0U)
+				if ((stb & 0x20) > 0U)
 				{
 					uint esrValue = currentRegState.GetRegister(SCPIRegisterId.ESR);
 
-					if ((esrValue & (uint)0x10) > 0U)
+					if ((esrValue & 0x10) > 0U)
 					{
 						var messageErrors = string.Join(";",
 							currentRegState.GetErrorQueue().Where(s => !s.Contains("-800")));
@@ -45,7 +45,7 @@ namespace Keysight.HiSlip.Client.Scpi
 					
 					// A command error is checked after an execution error and takes its place when
 					// both are set.
-					if ((esrValue & (uint)0x20) > 0U)
+					if ((esrValue & 0x20) > 0U)
 					{
 						var messageErrors = string.Join(";",
 							currentRegState.GetErrorQueue().Where(s => !s.Contains("-800")));
@@ -55,7 +55,7 @@ namespace Keysight.HiSlip.Client.Scpi
 					
 					// ESR bit 0 (0x01) is operation complete; only that bit finishes the
 					// operation.
-					if ((esrValue & (uint)0x01) > 0U)
+					if ((esrValue & 0x01) > 0U)
 					{
 						this.OperationFinished.Set();
 						return true;

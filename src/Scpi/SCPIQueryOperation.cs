@@ -30,8 +30,8 @@ namespace Keysight.HiSlip.Client.Scpi
 			{
 				var stb = currentRegState.GetRegister(SCPIRegisterId.STB);
 
-			// STB bit 4 (0x10) means output is available, and it is checked before the error bit.
-			if ((stb & 0x10) == 0x10)
+				// STB bit 4 (0x10) means output is available, and it is checked before the error bit.
+				if ((stb & 0x10) == 0x10)
 				{ 
 					this.messageOutput = currentRegState.OutputBuffer;
 					this.OperationFinished.Set();
@@ -40,23 +40,23 @@ namespace Keysight.HiSlip.Client.Scpi
 			
 				if ((stb & 0x20) == 0x20)
 				{ 
-					var messageError = currentRegState.GetRegister(SCPIRegisterId.ESR);
+					var esrValue = currentRegState.GetRegister(SCPIRegisterId.ESR);
 					var messageErrors = string.Join(";",
 						currentRegState.GetErrorQueue().Where(s => !s.Contains("-800")));
 					
 					// QueryError, then ExecutionError, then CommandError are checked in turn, so
 					// the last bit set wins.
-					if ((messageError & 0x4) == 0x4)
+					if ((esrValue & 0x4) == 0x4)
 					{
 						OperationError = new SCPIException(SCPIDriverError.QueryError, messageErrors);
 					}
 					
-					if ((messageError & 0x10) == 0x10)
+					if ((esrValue & 0x10) == 0x10)
 					{
 						OperationError = new SCPIException(SCPIDriverError.ExecutionError, messageErrors);
 					}
 					
-					if ((messageError & 0x20) == 0x20)
+					if ((esrValue & 0x20) == 0x20)
 					{
 						OperationError = new SCPIException(SCPIDriverError.CommandError, messageErrors);
 					}
