@@ -219,10 +219,10 @@ namespace Keysight.HiSlip.Client.Instruments
             {
                 // The child queries are sent as one ';'-joined query. The replies must come back
                 // in the same order, because they are matched by index.
-                var commands = connection.WriteAndRead(string.Join(";", subChilds.Select(c => c.RegisterInfo.ValueQuery)), DefaultTimeout).Split(';');
+                var values = connection.WriteAndRead(string.Join(";", subChilds.Select(c => c.RegisterInfo.ValueQuery)), DefaultTimeout).Split(';');
                 for (int i = 0; i < subChilds.Count; i++)
                 {
-                    subChilds[i].RegisterInfo.Value = uint.Parse(commands[i]);
+                    subChilds[i].RegisterInfo.Value = uint.Parse(values[i]);
 
                     FillChilds(subChilds[i], connection, forceRead);
                 }

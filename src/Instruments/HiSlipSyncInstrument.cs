@@ -385,8 +385,8 @@ namespace Keysight.HiSlip.Client.Instruments
                     byte[] query = new byte[command.Length + opcCommand.Length];
 
                     // Concatenate command and *OPC
-                    System.Array.Copy(command, query, command.Length);
-                    System.Array.Copy(opcCommand, 0, query, command.Length, opcCommand.Length);
+                    Array.Copy(command, query, command.Length);
+                    Array.Copy(opcCommand, 0, query, command.Length, opcCommand.Length);
                     this.Connection.Write(query, timeout);
                     operation.WaitOperationComplete();
                 }
@@ -657,7 +657,7 @@ namespace Keysight.HiSlip.Client.Instruments
         {
             // SRE and ESE select which status bits raise a service request; the OPER and QUES
             // enables are written as 0 so those registers raise none.
-            var setRegistersQuery = $"*SRE {SRE_EVENT_MASK}; *ESE {ESE_EVENT_MASK}; :STAT:OPER:ENAB {0}; :STAT:QUES:ENAB {0}";
+            var setRegistersQuery = $"*SRE {SRE_EVENT_MASK}; *ESE {ESE_EVENT_MASK}; :STAT:OPER:ENAB 0; :STAT:QUES:ENAB 0";
             this.Connection.Write(setRegistersQuery, DefaultTimeout);
         }
 

@@ -25,7 +25,7 @@ namespace Keysight.HiSlip.Client.Instruments
         /// <summary>
         /// Indicates that OPER and QUES registers are affected by STB register value
         /// </summary>
-        public const uint StbToOperAndQues = 0b0000_0001_0001_000;
+        public const uint StbToOperAndQues = StbToOper | StbToQues;
 
         public string ParentName { get; }
 

@@ -35,8 +35,7 @@ namespace Keysight.HiSlip.Client.Instruments
 
         public static T Parse<T>(string value)
         {
-            var enumValue = (T)Parse(value, typeof(T));
-            return enumValue;
+            return (T)Parse(value, typeof(T));
         }
 
         public static object Parse(string value, Type type)

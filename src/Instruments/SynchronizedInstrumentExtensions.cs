@@ -24,12 +24,11 @@ namespace Keysight.HiSlip.Client.Instruments
 
         public static string Query(this ISynchronizedInstrument instrument, string queryFormat, params object[] values)
         {
-            string result = instrument
+            return instrument
                 .Query(
                     string.Format(
                         queryFormat,
                         values.Select(Parser.GetScpiValue).ToArray()));
-            return result;
         }
 
         public static object Query(this ISynchronizedInstrument instrument, string queryFormat, object[] values, Type returnType)
