@@ -99,11 +99,11 @@ namespace Keysight.HiSlip.Client.Utils
 
 		public void Dispose()
 		{
-			this.dispose(true);
+			this.Dispose(true);
 			GC.SuppressFinalize(this);
 		}
 
-		private void dispose(bool disposing)
+		private void Dispose(bool disposing)
 		{
 			// Exchange makes sure only one caller performs the pulse that wakes blocked Dequeue
 			// calls.
